@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.TermMan {
+    /// <summary>
+    /// Writes are queued and replayed to every target on one background thread, so callers never
+    /// wait on slow targets and all targets see the same order.
+    /// </summary>
+    public class MultiWriter : TextWriter {
+        private static TraceSource s_trace;
+        private readonly MemoryPool<Message> m_pool = new MemoryPool<Message>();
+        private readonly List<TextWriter> m_outputTargets = new List<TextWriter>();
+
+        private readonly BlockingCollection<Message> m_queue = new
+            BlockingCollection<Message>();
+
+        public MultiWriter(
+            string name, params TextWriter[] targets) {
+            m_outputTargets.AddRange(targets);
+            var th = new Thread(WriteThread) { Name = name, IsBackground = true };
+            th.Start();
+            ThreadManager.Add(th);
+        }
+
+        public static void SetTraceSource(TraceSource traceSource) {
+            s_trace = traceSource;
+        }
+
+        public bool WaitForOutputToBeWritten(int timeoutMs) {
+            var initialTickCount = Environment.TickCount;
+            // Environment.TickCount wraps around, so the deadline comparison can misjudge near the
+            // wrap point. The queue count drops as soon as Take removes a message, so this can
+            // return true while the last message is still being written.
+            while (m_queue.Any() &&
+                Environment.TickCount < initialTickCount + timeoutMs) {
+                Thread.Sleep(100);
+            }
+            return !m_queue.Any();
+        }
+
+        private void WriteThread() {
+            ThreadManager.Add(null);
+            while (true) {
+                try {
+                    Message msg = m_queue.Take();
+                    // Holding the lock during the writes keeps target changes from landing in the
+                    // middle of one message's fan-out.
+                    lock (m_outputTargets) {
+                        foreach (TextWriter outputTarget in m_outputTargets) {
+                            outputTarget.Write(msg.Buf, msg.Index, msg.Count);
+                            // Flushing after every message keeps each target current even when no
+                            // more output follows.
+                            outputTarget.Flush();
+                        }
+                    }
+                    // Dropping the buffer reference before pooling stops the pooled message from
+                    // keeping the caller's array alive.
+                    msg.Clear();
+                    m_pool.Free(msg);
+                }
+                catch (Exception exception) {
+                    s_trace?.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}",
+                        exception);
+                    if (ProcessUtil.UnhandledExceptionsTerminateProcess) {
+                        throw;
+                    }
+                }
+            }
+            // ReSharper disable once FunctionNeverReturns
+        }
+
+        public void AddWriter(TextWriter target) {
+            lock (m_outputTargets) {
+                m_outputTargets.Add(target);
+            }
+        }
+
+        public void RemoveWriter(TextWriter target) {
+            lock (m_outputTargets) {
+                m_outputTargets.Remove(target);
+            }
+        }
+
+        public void ReplaceWriter(TextWriter existing, TextWriter replacement) {
+            lock (m_outputTargets) {
+                int index = m_outputTargets.IndexOf(existing);
+                if (index >= 0) {
+                    m_outputTargets[index] = replacement;
+                }
+            }
+        }
+
+        public override void Write(char[] buffer, int index, int count) {
+            Message msg = m_pool.Get();
+            // The buffer is stored by reference, not copied, so the caller must leave it unchanged
+            // until the writer thread has written it.
+            msg.Buf = buffer;
+            msg.Index = index;
+            msg.Count = count;
+            m_queue.Add(msg);
+        }
+
+        public override void Write(char value) {
+            // A fresh one-element array is needed because the queued message holds the buffer
+            // until it is written.
+            Write(new[] { value }, 0, 1);
+        }
+
+        public override Encoding Encoding {
+            get {
+                lock (m_outputTargets) {
+                    // Reports the first target's encoding, so at least one target must exist.
+                    return m_outputTargets[0].Encoding;
+                }
+            }
+        }
+
+        protected override void Dispose(bool disposing) {
+            if (disposing) {
+                m_queue?.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
+
+        private class Message {
+            public char[] Buf { get; set; }
+            public int Index { get; set; }
+            public int Count { get; set; }
+
+            public void Clear() {
+                Buf = null;
+                Index = 0;
+                Count = 0;
+            }
+        }
+    }
+}

@@ -20,6 +20,7 @@ namespace PRIRORA.TermMan {
 
         private readonly BlockingCollection<Message> m_queue = new
             BlockingCollection<Message>();
+        private int m_pending;
 
         public MultiWriter(
             string name, params TextWriter[] targets) {
@@ -35,14 +36,12 @@ namespace PRIRORA.TermMan {
 
         public bool WaitForOutputToBeWritten(int timeoutMs) {
             var initialTickCount = Environment.TickCount;
-            // Environment.TickCount wraps around, so the deadline comparison can misjudge near the
-            // wrap point. The queue count drops as soon as Take removes a message, so this can
-            // return true while the last message is still being written.
-            while (m_queue.Any() &&
-                Environment.TickCount < initialTickCount + timeoutMs) {
+            // A message counts as pending until the writer thread has written it to every target.
+            while (Volatile.Read(ref m_pending) > 0 &&
+                Environment.TickCount - initialTickCount < timeoutMs) {
                 Thread.Sleep(100);
             }
-            return !m_queue.Any();
+            return Volatile.Read(ref m_pending) == 0;
         }
 
         private void WriteThread() {
@@ -50,15 +49,21 @@ namespace PRIRORA.TermMan {
             while (true) {
                 try {
                     Message msg = m_queue.Take();
-                    // Holding the lock during the writes keeps target changes from landing in the
-                    // middle of one message's fan-out.
-                    lock (m_outputTargets) {
-                        foreach (TextWriter outputTarget in m_outputTargets) {
-                            outputTarget.Write(msg.Buf, msg.Index, msg.Count);
-                            // Flushing after every message keeps each target current even when no
-                            // more output follows.
-                            outputTarget.Flush();
+                    try {
+                        // Holding the lock during the writes keeps target changes from landing in the
+                        // middle of one message's fan-out.
+                        lock (m_outputTargets) {
+                            foreach (TextWriter outputTarget in m_outputTargets) {
+                                outputTarget.Write(msg.Buf, msg.Index, msg.Count);
+                                // Flushing after every message keeps each target current even when no
+                                // more output follows.
+                                outputTarget.Flush();
+                            }
                         }
+                    }
+                    finally {
+                        // A message whose write threw counts as done too.
+                        Interlocked.Decrement(ref m_pending);
                     }
                     // Dropping the buffer reference before pooling stops the pooled message from
                     // keeping the caller's array alive.
@@ -99,17 +104,15 @@ namespace PRIRORA.TermMan {
 
         public override void Write(char[] buffer, int index, int count) {
             Message msg = m_pool.Get();
-            // The buffer is stored by reference, not copied, so the caller must leave it unchanged
-            // until the writer thread has written it.
-            msg.Buf = buffer;
-            msg.Index = index;
+            // The characters are copied, so the caller may reuse its buffer at once.
+            msg.Buf = buffer.AsSpan(index, count).ToArray();
+            msg.Index = 0;
             msg.Count = count;
+            Interlocked.Increment(ref m_pending);
             m_queue.Add(msg);
         }
 
         public override void Write(char value) {
-            // A fresh one-element array is needed because the queued message holds the buffer
-            // until it is written.
             Write(new[] { value }, 0, 1);
         }
 

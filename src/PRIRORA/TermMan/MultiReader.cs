@@ -43,8 +43,12 @@ namespace PRIRORA.TermMan {
             ThreadManager.Add(null);
             while (true) {
                 try {
-                    var chr = (char) td.Source.Read();
-                    td.Dest.Push(chr);
+                    var chr = td.Source.Read();
+                    // A source at its end ends its thread; the other sources go on.
+                    if (chr < 0) {
+                        return;
+                    }
+                    td.Dest.Push((char) chr);
                 }
                 catch (Exception exception) {
                     s_trace?.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}",
@@ -56,7 +60,6 @@ namespace PRIRORA.TermMan {
                     }
                 }
             }
-            // ReSharper disable once FunctionNeverReturns
         }
     }
 }

@@ -66,7 +66,7 @@ namespace PRIRORA.TermMan {
                         Interlocked.Decrement(ref m_pending);
                     }
                     // Dropping the buffer reference before pooling stops the pooled message from
-                    // keeping the caller's array alive.
+                    // keeping its copy of the characters alive.
                     msg.Clear();
                     m_pool.Free(msg);
                 }

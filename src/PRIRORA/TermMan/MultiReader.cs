@@ -53,11 +53,12 @@ namespace PRIRORA.TermMan {
                 catch (Exception exception) {
                     s_trace?.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}",
                         exception);
-                    // When exceptions are not fatal, the loop logs and carries on with the same
-                    // source.
+                    // When exceptions are not fatal, a failing source's thread logs and ends, as
+                    // at the source's end; the other sources go on.
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess) {
                         throw;
                     }
+                    return;
                 }
             }
         }

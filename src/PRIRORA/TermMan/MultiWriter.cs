@@ -21,6 +21,7 @@ namespace PRIRORA.TermMan {
         private readonly BlockingCollection<Message> m_queue = new
             BlockingCollection<Message>();
         private int m_pending;
+        private volatile bool m_disposed;
 
         public MultiWriter(
             string name, params TextWriter[] targets) {
@@ -71,6 +72,10 @@ namespace PRIRORA.TermMan {
                     m_pool.Free(msg);
                 }
                 catch (Exception exception) {
+                    // Once the writer is disposed, its queue fails every Take: the thread ends.
+                    if (m_disposed) {
+                        return;
+                    }
                     s_trace?.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}",
                         exception);
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess) {
@@ -78,7 +83,6 @@ namespace PRIRORA.TermMan {
                     }
                 }
             }
-            // ReSharper disable once FunctionNeverReturns
         }
 
         public void AddWriter(TextWriter target) {
@@ -127,6 +131,9 @@ namespace PRIRORA.TermMan {
 
         protected override void Dispose(bool disposing) {
             if (disposing) {
+                m_disposed = true;
+                // Wakes the writer thread if it waits in Take.
+                m_queue?.CompleteAdding();
                 m_queue?.Dispose();
             }
 

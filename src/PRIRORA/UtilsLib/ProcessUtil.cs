@@ -5,7 +5,7 @@ namespace PRIRORA.UtilsLib {
     public static class ProcessUtil {
         /// <summary>
         /// True rethrows an exception that a background loop catches, so the process ends; false
-        /// lets the loop trace it and go on.
+        /// lets the loop trace it, and the process go on.
         /// </summary>
         public static bool UnhandledExceptionsTerminateProcess { get; set; } = true;
     }

@@ -14,7 +14,7 @@ namespace PRIRORA.TermMan {
         public MultiReader(params TextReader[] sources) {
             foreach (TextReader source in sources) {
                 var td = new ThreadData(this, source);
-                var thread = new Thread(() => MyReader(td)) {
+                var thread = new Thread(() => ReadSource(td)) {
                     IsBackground = true,
                     Name = "MultiReader TextReader Combiner"
                 };
@@ -37,7 +37,7 @@ namespace PRIRORA.TermMan {
             s_trace = traceSource;
         }
 
-        private void MyReader(ThreadData td) {
+        private void ReadSource(ThreadData td) {
             // Registers the current thread with ThreadManager; the constructor has already added
             // the thread object itself.
             ThreadManager.Add(null);
